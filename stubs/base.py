@@ -48,11 +48,10 @@ def stand(master, out, silent):
 
 def main():
     p = argparse.ArgumentParser(description=__doc__.splitlines()[0])
-    p.add_argument("--port", help="the link to make (default: the first free /dev/ttyUSB<n>)")
     p.add_argument("--out", default="pages.bin", help="the file the logger writes the pages to")
     p.add_argument("--silent", action="store_true", help="the logger does not answer")
     a = p.parse_args()
-    port = a.port or next(f"/dev/ttyUSB{n}" for n in range(100) if not os.path.lexists(f"/dev/ttyUSB{n}"))
+    port = next(f"/dev/ttyUSB{n}" for n in range(100) if not os.path.lexists(f"/dev/ttyUSB{n}"))
     master, slave = os.openpty()
     tty.setraw(slave)
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
