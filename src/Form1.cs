@@ -512,7 +512,6 @@ namespace PLoader
 				{
 					// catch any serial port couldnt be opened
 					ProjectData.SetProjectError(ex);
-					Exception myerr = ex;
 					Interaction.MsgBox("Serial port not accesible!", MsgBoxStyle.OkOnly);
 					// If the port cannot be opened, the form closes, since without the base
 					// nothing else can run.
@@ -523,8 +522,7 @@ namespace PLoader
 			catch (Exception ex1)
 			{
 				ProjectData.SetProjectError(ex1);
-				Exception myerr1 = ex1;
-				Interaction.MsgBox(myerr1.ToString(), MsgBoxStyle.OkOnly);
+				Interaction.MsgBox(ex1.ToString(), MsgBoxStyle.OkOnly);
 				ProjectData.ClearProjectError();
 			}
 		}
@@ -536,7 +534,7 @@ namespace PLoader
 			Label6.Text = "";
 			Label4.Text = "";
 			int loopTo = checked(MyProject.Computer.Ports.SerialPortNames.Count - 1);
-			for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
+			for (int i = 0; i <= loopTo; i++)
 			{
 				cbbCOMPorts.Items.Add(MyProject.Computer.Ports.SerialPortNames[i]);
 				// Every port present at startup is joined into one string; a port counts as new
@@ -600,30 +598,24 @@ namespace PLoader
 			// into the send buffer.
 			int i = checked(nr * 256);
 			int j = 0;
-			int num;
 			do
 			{
 				Module1.wysylana_zawartosc_strony[j] = Module1.bajty[i];
 				i = checked(i + 1);
 				j = checked(j + 1);
-				num = 255;
 			}
-			while (j <= num);
+			while (j <= 255);
 		}
 
 		private void wyslij_program()
 		{
-			int j = 0;
-			int ilosc_stron = Module1.ilosc_stron;
 			int i;
-			bool flag;
 			// The bound is inclusive, so pages 0 through ilosc_stron are sent, one more than the
 			// computed page count.
-			for (i = j; i <= ilosc_stron; i++)
+			for (i = 0; i <= Module1.ilosc_stron; i++)
 			{
 				zaladoj_strone_do_bufora(i);
 				int num = 1;
-				int num1;
 				do
 				{
 					// Cleared before each attempt so that only a reply read by odbierz_ramke
@@ -634,19 +626,16 @@ namespace PLoader
 					// the UI thread is blocked for its whole length.
 					System.Threading.Thread.Sleep(Module1.czas_delaya_rsa);
 					Module1.rs.odbierz_ramke();
-					flag = Module1.jest_odpowiedz;
-					if (flag)
+					if (Module1.jest_odpowiedz)
 					{
 						break;
 					}
 					// Each page gets at most five attempts; num reaches 6 only when all five fail,
 					// which is what the check after the loop tests.
 					num = checked(num + 1);
-					num1 = 5;
 				}
-				while (num <= num1);
-				flag = num > 5;
-				if (flag)
+				while (num <= 5);
+				if (num > 5)
 				{
 					// On failure the UI goes back to the ready state with the UPGRADE button shown
 					// again, so the whole transfer restarts from page 0.
@@ -667,8 +656,7 @@ namespace PLoader
 			}
 			// The loop runs out only when every page succeeded, leaving i at ilosc_stron + 1; an
 			// early return means this point is never reached.
-			flag = i == checked(Module1.ilosc_stron + 1);
-			if (flag)
+			if (i == checked(Module1.ilosc_stron + 1))
 			{
 				BackColor = Color.Green;
 				Interaction.MsgBox("Success ! Switch the logger off with magnet and reset next logger and press UPGRADE.", MsgBoxStyle.OkOnly);
