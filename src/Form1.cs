@@ -615,7 +615,7 @@ namespace PLoader
 			for (i = 0; i <= Module1.ilosc_stron; i++)
 			{
 				zaladoj_strone_do_bufora(i);
-				int num = 1;
+				int proba = 1;
 				do
 				{
 					// Cleared before each attempt so that only a reply read by odbierz_ramke
@@ -630,12 +630,12 @@ namespace PLoader
 					{
 						break;
 					}
-					// Each page gets at most five attempts; num reaches 6 only when all five fail,
+					// Each page gets at most five attempts; proba reaches 6 only when all five fail,
 					// which is what the check after the loop tests.
-					num = checked(num + 1);
+					proba = checked(proba + 1);
 				}
-				while (num <= 5);
-				if (num > 5)
+				while (proba <= 5);
+				if (proba > 5)
 				{
 					// On failure the UI goes back to the ready state with the UPGRADE button shown
 					// again, so the whole transfer restarts from page 0.
@@ -705,13 +705,13 @@ namespace PLoader
 
 		private void Timer2_Tick(object sender, EventArgs e)
 		{
-			byte[] buf, buf2;
+			byte[] buf, odebrane;
 			int i;
 			// The buffer gets one extra byte past what is read. Indexing beyond it throws, and the
 			// catch ends the scan early.
 			int j = Module1.rs_port_new.BytesToRead;
-			buf2 = new byte[checked(j + 1)];
-			Module1.rs_port_new.Read(buf2, 0, j);
+			odebrane = new byte[checked(j + 1)];
+			Module1.rs_port_new.Read(odebrane, 0, j);
 			buf = new byte[3];
 			try
 			{
@@ -720,7 +720,7 @@ namespace PLoader
 				{
 					// A '?' from the base means it is ready; the tool answers with '@' and shows
 					// the upgrade group. Receiving '?' again in the same read repeats the reply.
-					if ((int)buf2[i] == Strings.Asc("?"))
+					if ((int)odebrane[i] == Strings.Asc("?"))
 					{
 						Timer2.Enabled = false;
 						Label4.Text = "Base ready for Logger upgrade. Please reset logger with magnet and press UPGRADE button";
