@@ -39,7 +39,7 @@ namespace PLoader
 					int i2 = 0;
 					int loopTo = __ENCList.Count - 1;
 					for (int i = 0; i <= loopTo; i++) {
-						if ((__ENCList[i].IsAlive)) {
+						if (__ENCList[i].IsAlive) {
 							if (i != i2)
 								__ENCList[i2] = __ENCList[i];
 							i2 += 1;
@@ -58,7 +58,7 @@ namespace PLoader
 		{
 			try
 			{
-				if ((disposing && components != null))
+				if (disposing && components != null)
 					components.Dispose();
 			}
 			finally
@@ -129,7 +129,7 @@ namespace PLoader
 			// Label4
 			// 
 			Label4.AutoSize = true;
-			Label4.Font = new Font("Microsoft Sans Serif", 14.25F, FontStyle.Regular, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label4.Font = new Font("Microsoft Sans Serif", 14.25F, FontStyle.Regular, GraphicsUnit.Point, 238);
 			Label4.Location = new Point(15, 66);
 			Label4.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label4.Name = "Label4";
@@ -169,7 +169,7 @@ namespace PLoader
 			GroupBox3.Controls.Add(Button7);
 			GroupBox3.Controls.Add(ProgressBar1);
 			GroupBox3.Controls.Add(Label6);
-			GroupBox3.Font = new Font("Microsoft Sans Serif", 12.0F, FontStyle.Bold, GraphicsUnit.Point, Conversions.ToByte(238));
+			GroupBox3.Font = new Font("Microsoft Sans Serif", 12.0F, FontStyle.Bold, GraphicsUnit.Point, 238);
 			GroupBox3.Location = new Point(21, 104);
 			GroupBox3.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
 			GroupBox3.Name = "GroupBox3";
@@ -212,7 +212,7 @@ namespace PLoader
 			// Label1
 			// 
 			Label1.AutoSize = true;
-			Label1.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label1.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label1.Location = new Point(13, 9);
 			Label1.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label1.Name = "Label1";
@@ -223,7 +223,7 @@ namespace PLoader
 			// Label2
 			// 
 			Label2.AutoSize = true;
-			Label2.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label2.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label2.Location = new Point(756, 46);
 			Label2.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label2.Name = "Label2";
@@ -234,7 +234,7 @@ namespace PLoader
 			// Label3
 			// 
 			Label3.AutoSize = true;
-			Label3.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label3.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label3.Location = new Point(1308, -1);
 			Label3.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label3.Name = "Label3";
@@ -246,7 +246,7 @@ namespace PLoader
 			// Label10
 			// 
 			Label10.AutoSize = true;
-			Label10.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label10.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label10.Location = new Point(1356, -1);
 			Label10.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label10.Name = "Label10";
@@ -258,7 +258,7 @@ namespace PLoader
 			// Label11
 			// 
 			Label11.AutoSize = true;
-			Label11.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label11.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label11.Location = new Point(1426, -1);
 			Label11.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label11.Name = "Label11";
@@ -270,7 +270,7 @@ namespace PLoader
 			// Label12
 			// 
 			Label12.AutoSize = true;
-			Label12.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label12.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label12.Location = new Point(1461, -1);
 			Label12.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label12.Name = "Label12";
@@ -282,7 +282,7 @@ namespace PLoader
 			// Label7
 			// 
 			Label7.AutoSize = true;
-			Label7.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, Conversions.ToByte(238));
+			Label7.Font = new Font("Microsoft Sans Serif", 15.75F, FontStyle.Bold | FontStyle.Italic, GraphicsUnit.Point, 238);
 			Label7.Location = new Point(551, 46);
 			Label7.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
 			Label7.Name = "Label7";
@@ -549,7 +549,7 @@ namespace PLoader
 
 		private void wczytaj_plik()
 		{
-			int i = default;
+			int i = 0;
 			Refresh();
 			int j = 0;
 
@@ -720,7 +720,7 @@ namespace PLoader
 				{
 					// A '?' from the base means it is ready; the tool answers with '@' and shows
 					// the upgrade group. Receiving '?' again in the same read repeats the reply.
-					if ((int)odebrane[i] == Strings.Asc("?"))
+					if (odebrane[i] == Strings.Asc("?"))
 					{
 						Timer2.Enabled = false;
 						Label4.Text = "Base ready for Logger upgrade. Please reset logger with magnet and press UPGRADE button";
