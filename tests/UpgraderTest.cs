@@ -15,7 +15,7 @@ namespace PLoader.Tests
 {
 	// Each test runs the program's Main on a UI thread of its own, as a user starts it; where a
 	// device is needed, the base-station stand-in (stubs/base.py) makes the new serial port appear.
-	public class JobsTest : IDisposable
+	public class UpgraderTest : IDisposable
 	{
 		const string ready = "Base ready for Logger upgrade. Please reset logger with magnet and press UPGRADE button";
 		readonly string pages = Path.GetTempFileName();
