@@ -586,7 +586,7 @@ namespace PLoader
 			// Pads from just past the copied image up to 256 * page count with 0xFF, so the final
 			// page is filled with erased-flash bytes rather than leftover data.
 			if (j > i)
-				for (int k = i, last = j; k < last; k++)
+				for (int k = i; k < j; k++)
 					Module1.bajty[k] = 255;
 			ProgressBar1.Maximum = Module1.ilosc_stron;
 			ProgressBar1.Value = 0;
